@@ -1,0 +1,7 @@
+namespace CONTEST.Model
+{
+    public enum ModeEnum
+    {
+        Ssb, Cw, Rtty, Am, Fm
+    }
+}
