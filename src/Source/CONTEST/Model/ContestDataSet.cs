@@ -5,7 +5,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
+using CONTEST.Utilities;
 using Infragistics.Win.UltraWinGrid.ExcelExport;
 
 public class ContestDataSet : DataSet
@@ -198,6 +200,148 @@ public class ContestDataSet : DataSet
                 }
             }
         }
+    }
+
+    public void ReadLog(string file, Dictionary<string, Dictionary<string, List<CalcProperty>>> mapper, Encoding encoding)
+    {
+        lock (this)
+        {
+            if (reports.ContainsKey(file))
+            {
+                foreach (var row in reports[file].Where(r => r.Table.TableName == "Qso"))
+                {
+                    Total.Remove((int)row["Id"]);
+                }
+
+                ClearReport(reports[file], Path.GetFileNameWithoutExtension(file).ToUpper());
+                Indexes.Clear();
+                foreach (var qso in Total.Values)
+                {
+                    AddToIndexes(qso);
+                }
+            }
+
+            reports[file] = new List<DataRow>();
+            headers[file] = new StringBuilder();
+
+            foreach (var line in File.ReadAllLines(file, encoding))
+            {
+                var tag = mapper.Keys.FirstOrDefault(line.StartsWith);
+                if (tag == null)
+                {
+                    if (!line.StartsWith("END-OF-LOG:"))
+                    {
+                        headers[file].AppendLine(line);
+                    }
+
+                    continue;
+                }
+
+                var reader = new CsvDataReader(line);
+                var last = new Dictionary<string, DataRow>();
+                foreach (var table in mapper[tag].Keys)
+                {
+                    var t = Tables[table];
+                    var values = new object[t.Columns.Count];
+                    foreach (var p in mapper[tag][table])
+                    {
+                        var c = t.Columns[p.Name];
+                        var value = p.Typ == CalcProperty.Types.Calculated ? string.Empty : reader.GetString(p).Trim();
+                        if (value.Length > 0)
+                        {
+                            values[c.Ordinal] = c.DataType == typeof(DateTime) && !string.IsNullOrEmpty(p.Format)
+                                ? DateTime.ParseExact(value, p.Format, Ci)
+                                : Convert.ChangeType(value, c.DataType, Ci);
+                        }
+                    }
+
+                    CheckRelations(t, values, last);
+                    if (!CheckPrimaryKey(t, values))
+                    {
+                        continue;
+                    }
+
+                    var row = t.NewRow();
+                    row.ItemArray = values;
+                    if (table == "Qso")
+                    {
+                        AddQso(row);
+                    }
+                    else
+                    {
+                        t.Rows.Add(row);
+                    }
+
+                    reports[file].Add(row);
+                    last[table] = row;
+                }
+            }
+        }
+    }
+
+    private void AddQso(DataRow row)
+    {
+        var time = (DateTime)row["Time"];
+        t0 = t0 ?? time;
+        row["TimeM"] = (int)(time - t0.Value).TotalMinutes;
+
+        var qso = new DataRowQso(row, false, RowConfig(dupeConfig));
+        Total.Add((int)row["Id"], qso);
+        AddToIndexes(qso);
+        row.Table.Rows.Add(row);
+
+        var worked = string.Format("{0}:CQ", row["Call"]);
+        if (!Indexes.ContainsKey(worked))
+        {
+            return;
+        }
+
+        foreach (var other in Indexes[worked][new DataRowQso(row, true, RowConfig(cqConfig))])
+        {
+            if (other.Row["CorrId"] == DBNull.Value)
+            {
+                row["CorrId"] = other.Row["Id"];
+                other.Row["CorrId"] = row["Id"];
+                break;
+            }
+        }
+    }
+
+    private void AddToIndexes(DataRowQso qso)
+    {
+        AddToIndex(string.Format("{0}:Dupe", qso.Row["OwnCall"]), qso);
+        AddToIndex(string.Format("{0}:CQ", qso.Row["OwnCall"]), new DataRowQso(qso.Row, false, RowConfig(cqConfig)));
+    }
+
+    private void AddToIndex(string name, DataRowQso qso)
+    {
+        if (!Indexes.ContainsKey(name))
+        {
+            Indexes.Add(name, new LogIndex());
+        }
+
+        Indexes[name].Add(qso);
+    }
+
+    private static DataRowIndexConfig RowConfig(IndexConfig config)
+    {
+        var keys = new List<string>();
+        if (config.Time)
+        {
+            keys.Add("Time");
+        }
+
+        if (config.Call)
+        {
+            keys.Add("Call");
+        }
+
+        if (config.Band)
+        {
+            keys.Add("Band");
+        }
+
+        return new DataRowIndexConfig(config.TimeDelta, keys.ToArray());
     }
 
     public void ClearReport(List<DataRow> r, string call)
