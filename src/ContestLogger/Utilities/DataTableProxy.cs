@@ -42,6 +42,9 @@ namespace Utilities
             _updates = new Dictionary<string, ListChangedEventArgs>();
             _updatesList = new List<ListChangedEventArgs>();
 
+            // the changes are announced once, by OnListChanged below, not again by the list itself
+            RaiseListChangedEvents = false;
+
             // force an update of the view
             if (!string.IsNullOrEmpty(v.RowFilter))
             {
