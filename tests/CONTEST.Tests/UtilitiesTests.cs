@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using CONTEST.Model.Config;
+using CONTEST.Utilities;
+using Utilities;
+using Xunit;
+
+namespace CONTEST.Tests
+{
+    public class UtilitiesTests
+    {
+        [Fact]
+        public void InputFileConfigGivesTheColumnOfEachQsoField()
+        {
+            var file = Path.Combine(Logs.Folder(), "Input.xml");
+            File.WriteAllText(file, "<InputFileConfig><CodePage>1250</CodePage><Properties>" +
+                "<ColumnIndex><Column>Mode</Column><Index>4</Index></ColumnIndex>" +
+                "<ColumnIndex><Column>Band</Column><Index>3</Index></ColumnIndex>" +
+                "</Properties></InputFileConfig>");
+
+            var config = InputFileConfig.Read(file);
+
+            Assert.Equal(1250, config.CodePage);
+            Assert.Equal(new[] { 3, 4 }, config.PropertiesIndex);
+        }
+
+        [Fact]
+        public void FolderWatcherReportsTheFilesWithItsExtension()
+        {
+            var folder = Logs.Folder();
+            File.WriteAllText(Path.Combine(folder, "SP1ABC.LOG"), string.Empty);
+            File.WriteAllText(Path.Combine(folder, "notes.txt"), string.Empty);
+            var reported = new List<string>();
+            var watcher = new FolderWatcher { FolderPath = folder, Extension = ".log" };
+            watcher.OnFileChanged += name => { lock (reported) { reported.Add(name); } };
+
+            watcher.Run = true;
+            Logs.WaitFor(() => { lock (reported) { return reported.Count > 0; } });
+            Thread.Sleep(200);
+            watcher.Run = false;
+
+            Assert.Equal(new[] { Path.Combine(folder, "SP1ABC.LOG") }, reported);
+        }
+
+        [Fact]
+        public void DataTableProxyHoldsChangesWhileUpdatingUntilFlush()
+        {
+            var table = new DataTable();
+            table.Columns.Add("Call");
+            table.Rows.Add("SP1ABC");
+            using (var control = new Control())
+            {
+                var proxy = new DataTableProxy(table.DefaultView, control);
+                var changes = new List<ListChangedType>();
+                proxy.ListChanged += (s, e) => changes.Add(e.ListChangedType);
+
+                proxy.IsUpdating = true;
+                table.Rows.Add("SP2XYZ");
+                table.Rows[0]["Call"] = "SP3QQQ";
+                Assert.Empty(changes);
+                Assert.Equal(1, proxy.Count);
+
+                proxy.IsUpdating = false;
+                proxy.Flush();
+                Assert.Equal(new[] { ListChangedType.ItemAdded, ListChangedType.ItemChanged }, changes.ToArray());
+                Assert.Equal(new object[] { "SP3QQQ" }, proxy[0]);
+                Assert.Equal(new object[] { "SP2XYZ" }, proxy[1]);
+            }
+        }
+    }
+}
