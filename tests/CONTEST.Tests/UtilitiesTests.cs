@@ -62,7 +62,7 @@ namespace CONTEST.Tests
                 table.Rows.Add("SP2XYZ");
                 table.Rows[0]["Call"] = "SP3QQQ";
                 Assert.Empty(changes);
-                Assert.Equal(1, proxy.Count);
+                Assert.Single(proxy);
 
                 proxy.IsUpdating = false;
                 proxy.Flush();

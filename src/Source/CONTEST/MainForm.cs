@@ -87,6 +87,11 @@ namespace CONTEST
         private void NewDataSet()
         {
             data = new ContestDataSet { XsdSchema = rules.XsdSchema, DupeTime = rules.DupeTime };
+            BindQsos();
+        }
+
+        private void BindQsos()
+        {
             proxy = new DataTableProxy(data.Tables["Qso"].DefaultView, this);
             qsoGrid.DataSource = proxy;
         }
@@ -113,8 +118,7 @@ namespace CONTEST
             if (c != null && new CalcProperty(c).Typ == CalcProperty.Types.Calculated)
             {
                 c.Expression = expression;
-                proxy = new DataTableProxy(data.Tables["Qso"].DefaultView, this);
-                qsoGrid.DataSource = proxy;
+                BindQsos();
             }
         }
 
