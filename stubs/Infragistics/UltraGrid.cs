@@ -1,7 +1,8 @@
 // Stand-in for Infragistics' UltraGrid (a commercial grid that no registry serves here):
 // only the members that CONTEST calls, built on WinForms' DataGridView. Band 0 is the bound
 // list's columns, each further band a child list's (as a DataView's relations give);
-// InitializeLayout is raised once bound, InitializeRow for each row as it is shown or changed.
+// InitializeLayout is raised once bound, InitializeRow for each row as it is shown or changed;
+// rows are added by the bound list only.
 namespace Infragistics.Win.UltraWinGrid
 {
     using System;
@@ -48,6 +49,7 @@ namespace Infragistics.Win.UltraWinGrid
         public UltraGrid()
         {
             DisplayLayout = new UltraGridLayout(this);
+            AllowUserToAddRows = false;
         }
 
         public event InitializeLayoutEventHandler InitializeLayout;
@@ -71,10 +73,10 @@ namespace Infragistics.Win.UltraWinGrid
             RaiseInitializeRow(0, Rows.Count);
         }
 
-        protected override void OnRowsAdded(DataGridViewRowsAddedEventArgs e)
+        protected override void OnRowPrePaint(DataGridViewRowPrePaintEventArgs e)
         {
-            base.OnRowsAdded(e);
-            RaiseInitializeRow(e.RowIndex, e.RowCount);
+            RaiseInitializeRow(e.RowIndex, 1);
+            base.OnRowPrePaint(e);
         }
 
         private void RaiseInitializeRow(int first, int count)

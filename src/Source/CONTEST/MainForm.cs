@@ -231,16 +231,12 @@ namespace CONTEST
             // rulesGrid
             //
             this.rulesGrid.DisplayLayout.AutoFitStyle = AutoFitStyle.ResizeAllColumns;
-            this.rulesGrid.AllowUserToAddRows = false;
-            this.rulesGrid.AllowUserToDeleteRows = false;
             this.rulesGrid.Dock = DockStyle.Fill;
             this.rulesGrid.Name = "rulesGrid";
             //
             // qsoGrid
             //
             this.qsoGrid.DisplayLayout.AutoFitStyle = AutoFitStyle.ResizeAllColumns;
-            this.qsoGrid.AllowUserToAddRows = false;
-            this.qsoGrid.AllowUserToDeleteRows = false;
             this.qsoGrid.Dock = DockStyle.Fill;
             this.qsoGrid.Name = "qsoGrid";
             this.qsoGrid.ReadOnly = true;
