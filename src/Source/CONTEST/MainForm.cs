@@ -122,15 +122,31 @@ namespace CONTEST
             }
         }
 
-        private void OpenButtonClick(object sender, EventArgs e)
+        private void Ask(FileDialog dialog, Action<string> job)
         {
-            using (var dialog = new OpenFileDialog { Filter = "Check configuration (*.xsd)|*.xsd" })
+            using (dialog)
             {
                 if (dialog.ShowDialog(this) == DialogResult.OK)
                 {
-                    OpenConfiguration(dialog.FileName);
+                    job(dialog.FileName);
                 }
             }
+        }
+
+        private void AskFolder(string description, Action<string> job)
+        {
+            using (var dialog = new FolderBrowserDialog { Description = description })
+            {
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                {
+                    job(dialog.SelectedPath);
+                }
+            }
+        }
+
+        private void OpenButtonClick(object sender, EventArgs e)
+        {
+            Ask(new OpenFileDialog { Filter = "Check configuration (*.xsd)|*.xsd" }, OpenConfiguration);
         }
 
         private void SaveButtonClick(object sender, EventArgs e)
@@ -140,24 +156,12 @@ namespace CONTEST
 
         private void SaveAsButtonClick(object sender, EventArgs e)
         {
-            using (var dialog = new SaveFileDialog { Filter = "Check configuration (*.xsd)|*.xsd" })
-            {
-                if (dialog.ShowDialog(this) == DialogResult.OK)
-                {
-                    SaveConfiguration(dialog.FileName);
-                }
-            }
+            Ask(new SaveFileDialog { Filter = "Check configuration (*.xsd)|*.xsd" }, SaveConfiguration);
         }
 
         private void FolderButtonClick(object sender, EventArgs e)
         {
-            using (var dialog = new FolderBrowserDialog { Description = "The folder of the Cabrillo logs (*.log)" })
-            {
-                if (dialog.ShowDialog(this) == DialogResult.OK)
-                {
-                    WatchFolder(dialog.SelectedPath);
-                }
-            }
+            AskFolder("The folder of the Cabrillo logs (*.log)", WatchFolder);
         }
 
         private void CheckButtonClick(object sender, EventArgs e)
@@ -167,24 +171,12 @@ namespace CONTEST
 
         private void SaveLogsButtonClick(object sender, EventArgs e)
         {
-            using (var dialog = new FolderBrowserDialog { Description = "The folder for the checked logs (*.chk)" })
-            {
-                if (dialog.ShowDialog(this) == DialogResult.OK)
-                {
-                    SaveLogs(dialog.SelectedPath);
-                }
-            }
+            AskFolder("The folder for the checked logs (*.chk)", SaveLogs);
         }
 
         private void ExportButtonClick(object sender, EventArgs e)
         {
-            using (var dialog = new SaveFileDialog { Filter = "Excel (*.xlsx)|*.xlsx" })
-            {
-                if (dialog.ShowDialog(this) == DialogResult.OK)
-                {
-                    Export(dialog.FileName);
-                }
-            }
+            Ask(new SaveFileDialog { Filter = "Excel (*.xlsx)|*.xlsx" }, Export);
         }
 
         private void ViewLogButtonClick(object sender, EventArgs e)
