@@ -72,6 +72,45 @@ namespace CONTEST.Tests
         }
 
         [Fact]
+        public void ANewSchemaStartsTheCheckAfresh()
+        {
+            var folder = Logs.Folder();
+            var data = Logs.Read(folder, "SP1ABC");
+            var rules = new CalcPropertyContainer { XsdFile = Logs.Xsd };
+
+            data.XsdSchema = rules.XsdSchema;
+            data.ReadLog(Logs.Write(folder, "SP3QQQ", Logs.SP3QQQ), rules.GetMapper(), System.Text.Encoding.GetEncoding(rules.CodePage));
+            data.ReadLog(Logs.Write(folder, "SP1ABC", Logs.SP1ABC), rules.GetMapper(), System.Text.Encoding.GetEncoding(rules.CodePage));
+
+            Assert.Equal(4, data.Tables["Qso"].Rows.Count);
+            Assert.Equal(0, Qso(data, "SP3QQQ", "005")["TimeM"]);
+            Assert.Equal(string.Empty, Qso(data, "SP1ABC", "002")["Status"]);
+        }
+
+        [Fact]
+        public void ATypeChangeMovesTheRuleBetweenRegexAndCalculated()
+        {
+            var rules = new CalcPropertyContainer { XsdFile = Logs.Xsd };
+            var time = rules.Select("Column = 'Time'")[0];
+            var pattern = time["Expression"];
+
+            time.BeginEdit();
+            time["Type"] = (int)CalcProperty.Types.Calculated;
+            time["Expression"] = "Convert('2009-05-30 12:00', 'System.DateTime')";
+            time.EndEdit();
+            Assert.False(time.HasErrors);
+            Assert.Equal(time["Expression"], new ContestDataSet { XsdSchema = rules.XsdSchema }.Tables["Qso"].Columns["Time"].Expression);
+
+            time.BeginEdit();
+            time["Type"] = (int)CalcProperty.Types.RegexByName;
+            time["Expression"] = pattern;
+            time.EndEdit();
+            var data = new ContestDataSet { XsdSchema = rules.XsdSchema };
+            data.ReadLog(Logs.Write(Logs.Folder(), "SP3QQQ", Logs.SP3QQQ), rules.GetMapper(), System.Text.Encoding.GetEncoding(rules.CodePage));
+            Assert.Equal(new DateTime(2009, 5, 30, 0, 10, 0), data.Tables["Qso"].Rows[0]["Time"]);
+        }
+
+        [Fact]
         public void CsvDataReaderTakesAValueByEachType()
         {
             var column = new DataTable().Columns.Add("Call");

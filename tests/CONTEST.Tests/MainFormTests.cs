@@ -102,13 +102,14 @@ namespace CONTEST.Tests
                 form.OpenConfiguration(Logs.Xsd);
                 var rules = (CalcPropertyContainer)Find<UltraGrid>(form, "rulesGrid").DataSource;
                 rules.Select("Column = 'Call'")[0]["Position"] = 9;
+                rules.Select("Column = 'DupeRule'")[0]["Expression"] = "45";
 
                 form.SaveConfiguration(file);
             }
 
             var saved = new CalcPropertyContainer { XsdFile = file };
             Assert.Equal(9, saved.Select("Column = 'Call'")[0]["Position"]);
-            Assert.Equal(30, saved.DupeTime);
+            Assert.Equal(45, saved.DupeTime);
         }
 
         [Fact]

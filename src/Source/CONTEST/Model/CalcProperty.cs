@@ -222,9 +222,8 @@ namespace CONTEST.Model
             {
                 if (value != Typ)
                 {
-                    var e = Expression;
+                    Expression = string.Empty;
                     SetInt(Column, "Type", (int)value);
-                    Expression = e;
                 }
             }
         }

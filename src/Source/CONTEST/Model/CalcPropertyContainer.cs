@@ -23,7 +23,7 @@ namespace CONTEST.Model
                     if (r["Column"].ToString() == "DupeRule")
                     {
                         var x = r["Expression"].ToString();
-                        var xRegEx = new System.Text.RegularExpressions.Regex("[^\\d](?<dupe>\\d+)[^\\d]");
+                        var xRegEx = new System.Text.RegularExpressions.Regex("(?<dupe>\\d+)");
                         var m = xRegEx.Match(x);
                         return int.Parse(m.Groups["dupe"].ToString());
                     }

@@ -72,6 +72,10 @@ public class ContestDataSet : DataSet
                 reports.Clear();
                 Total.Clear();
                 TimeTChanges.Clear();
+                Indexes.Clear();
+                NewDupeId.Clear();
+                headers.Clear();
+                t0 = null;
                 Clear();
 
                 if (Tables.Contains("Qso"))
