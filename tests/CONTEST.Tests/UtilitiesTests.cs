@@ -35,15 +35,28 @@ namespace CONTEST.Tests
             File.WriteAllText(Path.Combine(folder, "SP1ABC.LOG"), string.Empty);
             File.WriteAllText(Path.Combine(folder, "notes.txt"), string.Empty);
             var reported = new List<string>();
+            var reading = 0;
+            var most = 0;
+            var gate = new ManualResetEvent(false);
             var watcher = new FolderWatcher { FolderPath = folder, Extension = ".log" };
-            watcher.OnFileChanged += name => { lock (reported) { reported.Add(name); } };
+            watcher.OnFileChanged += name =>
+            {
+                lock (reported) { reported.Add(name); most = System.Math.Max(most, ++reading); }
+                gate.WaitOne();
+                lock (reported) { reading--; }
+            };
 
             watcher.Run = true;
             Logs.WaitFor(() => { lock (reported) { return reported.Count > 0; } });
+            watcher.Run = true; // Check, while a log is still being read
+            Thread.Sleep(300);
+            gate.Set();
+            Logs.WaitFor(() => { lock (reported) { return reported.Count > 1; } });
             Thread.Sleep(200);
             watcher.Run = false;
 
-            Assert.Equal(new[] { Path.Combine(folder, "SP1ABC.LOG") }, reported);
+            Assert.Equal(1, most);
+            Assert.Equal(new[] { Path.Combine(folder, "SP1ABC.LOG"), Path.Combine(folder, "SP1ABC.LOG") }, reported);
         }
 
         [Fact]

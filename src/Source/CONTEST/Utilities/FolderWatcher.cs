@@ -34,13 +34,13 @@ namespace CONTEST.Utilities
 
             set
             {
-                FileDates.Clear();
                 _Run = value;
 
                 if (value)
                 {
-                    ev.Reset();
-                    ThreadPool.QueueUserWorkItem(new WaitCallback(this.Execute), null);
+                    ev.Set();
+                    ev = new ManualResetEvent(false);
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(this.Execute), ev);
                 }
                 else
                 {
@@ -64,14 +64,24 @@ namespace CONTEST.Utilities
 
         private void Execute(object state)
         {
+            var ev = (ManualResetEvent)state;
+            lock (Lock)
+            {
+                FileDates.Clear();
+            }
+
             while (!ev.WaitOne(1, false))
             {
-                CheckOnce();
+                lock (Lock)
+                {
+                    CheckOnce(ev);
+                }
+
                 ev.WaitOne(30000, false);
             }
         }
 
-        private void CheckOnce()
+        private void CheckOnce(ManualResetEvent ev)
         {
             if (this.OnFileChanged == null)
             {
