@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using CONTEST.Model.Config;
@@ -82,6 +83,12 @@ namespace CONTEST.Tests
                 Assert.Equal(new[] { ListChangedType.ItemAdded, ListChangedType.ItemChanged }, changes.ToArray());
                 Assert.Equal(new object[] { "SP3QQQ" }, proxy[0]);
                 Assert.Equal(new object[] { "SP2XYZ" }, proxy[1]);
+
+                table.AcceptChanges();
+                table.Rows[1]["Call"] = "SP4AAA";
+                table.Rows[0].Delete();
+                Assert.Equal(DataRowState.Modified, table.Rows[1].RowState);
+                Assert.Equal(new object[] { "SP4AAA" }, proxy.Single());
             }
         }
     }

@@ -283,7 +283,7 @@ namespace Utilities
                 }
                 else if (item.ListChangedType == ListChangedType.ItemDeleted)
                 {
-                    if (_view.Count > item.NewIndex)
+                    if (_view.Count > item.NewIndex && _view[item.NewIndex].Row.RowState == DataRowState.Deleted)
                     {
                         _view[item.NewIndex].Row.AcceptChanges();
                     }
