@@ -50,9 +50,9 @@ namespace CONTEST.Forms
 
         private void LogGridInitializeLayout(object sender, InitializeLayoutEventArgs e)
         {
-            // make date/time in local format mins/time good for the USA for now.
-            e.Layout.Bands[0].Columns["Time"].Format = "hh:mm";
-            e.Layout.Bands[1].Columns["Time"].Format = "hh:mm";
+            // make date/time in 24-hour mins/time, as the logs give it.
+            e.Layout.Bands[0].Columns["Time"].Format = "HH:mm";
+            e.Layout.Bands[1].Columns["Time"].Format = "HH:mm";
 
             if (logGrid.DataSource is DataView)
             {

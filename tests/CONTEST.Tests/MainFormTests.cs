@@ -159,6 +159,7 @@ namespace CONTEST.Tests
 
                 Assert.Contains(grid.Rows.Cast<DataGridViewRow>(), r => r.DefaultCellStyle.BackColor == Color.Red);
                 Assert.False(grid.Columns["CorrId"].Visible);
+                Assert.Contains("00:02", grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Time"].FormattedValue));
             }
         }
     }
