@@ -20,13 +20,13 @@ namespace CONTEST.Tests
             var file = Path.Combine(Logs.Folder(), "Input.xml");
             File.WriteAllText(file, "<InputFileConfig><CodePage>1250</CodePage><Properties>" +
                 "<ColumnIndex><Column>Mode</Column><Index>4</Index></ColumnIndex>" +
-                "<ColumnIndex><Column>Band</Column><Index>3</Index></ColumnIndex>" +
+                "<ColumnIndex><Column>Call</Column><Index>8</Index></ColumnIndex>" +
                 "</Properties></InputFileConfig>");
 
             var config = InputFileConfig.Read(file);
 
             Assert.Equal(1250, config.CodePage);
-            Assert.Equal(new[] { 3, 4 }, config.PropertiesIndex);
+            Assert.Equal(new[] { 0, 4, 0, 0, 0, 0, 8, 0, 0 }, config.PropertiesIndex);
         }
 
         [Fact]

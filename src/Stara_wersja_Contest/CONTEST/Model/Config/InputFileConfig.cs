@@ -77,7 +77,7 @@ namespace CONTEST.Model.Config
         {
             get 
             {
-                Int32[] retval = new Int32[Properties.Count];
+                Int32[] retval = new Int32[Enum.GetValues(typeof(PropertiesEnum)).Length];
 
                 foreach ( ColumnIndex pp in Properties )
 	            {
