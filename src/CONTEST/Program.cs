@@ -16,9 +16,8 @@ namespace CONTEST
 
         private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            if (e.ExceptionObject is Exception)
+            if (e.ExceptionObject is Exception ex)
             {
-                var ex = (Exception)e.ExceptionObject;
                 MessageBox.Show(ex.Message + "\n" + ex.StackTrace);
             }
         }

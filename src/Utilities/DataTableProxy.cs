@@ -57,7 +57,7 @@ namespace Utilities
                 this.Items.Add((object[])rowView.Row.ItemArray.Clone());
             }
 
-            v.ListChanged += new ListChangedEventHandler(this.DefaultView_ListChanged);
+            v.ListChanged += DefaultView_ListChanged;
         }
 
         /// <summary>
@@ -91,17 +91,9 @@ namespace Utilities
         /// </summary>
         public void Flush()
         {
-            MethodInvoker mi = null; // need a copy b/c of capture
             if (ctrl.InvokeRequired)
             {
-                if (mi == null)
-                {
-                    mi = delegate
-                    {
-                        this.Flush();
-                    };
-                }
-                ctrl.Invoke(mi);
+                ctrl.Invoke(new MethodInvoker(Flush));
             }
             else
             {
@@ -203,17 +195,9 @@ namespace Utilities
                 // this updates the buffer (i.e. the items the WinForms control will see)
                 this.UpdateCached(e);
                 // now inform the WinForms rendering code that the list is changed and it needs to update
-                MethodInvoker mi = null; // need a copy b/c of capture
                 if (ctrl.InvokeRequired)
                 {
-                    if (mi == null)
-                    {
-                        mi = delegate
-                        {
-                            this.OnListChanged(e);
-                        };
-                    }
-                    ctrl.Invoke(mi);
+                    ctrl.Invoke(new MethodInvoker(delegate { this.OnListChanged(e); }));
                 }
                 else
                 {
@@ -354,7 +338,7 @@ namespace Utilities
             Clear();
             // release the table view
             if (_view.Table != null)
-                _view.ListChanged -= new ListChangedEventHandler(this.DefaultView_ListChanged);
+                _view.ListChanged -= DefaultView_ListChanged;
             _view.Table = null;
         }
         #endregion

@@ -12,7 +12,7 @@ namespace CONTEST.Forms
         public ViewLogForm()
 		{
 			InitializeComponent();
-            logGrid.InitializeRow += new InitializeRowEventHandler(LogGridInitializeRow);
+            logGrid.InitializeRow += LogGridInitializeRow;
             // allow the use of rows 3 deep for current + saved operators. 
             logGrid.DisplayLayout.MaxBandDepth = 2;
             
@@ -54,9 +54,9 @@ namespace CONTEST.Forms
             e.Layout.Bands[0].Columns["Time"].Format = "HH:mm";
             e.Layout.Bands[1].Columns["Time"].Format = "HH:mm";
 
-            if (logGrid.DataSource is DataView)
+            if (logGrid.DataSource is DataView view)
             {
-                DataTable t = ((DataView)(logGrid.DataSource)).Table;
+                DataTable t = view.Table;
                 foreach (UltraGridBand band in e.Layout.Bands)
                 {
                     foreach (UltraGridColumn c in band.Columns)

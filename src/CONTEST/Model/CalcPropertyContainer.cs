@@ -12,7 +12,7 @@ namespace CONTEST.Model
 
         public delegate void ExpressionChangedDelegate(string table, string column, string expression);
 
-        public event CalcPropertyContainer.ExpressionChangedDelegate OnExpressionChanged;
+        public event ExpressionChangedDelegate OnExpressionChanged;
 
         public int DupeTime
         {
@@ -87,7 +87,7 @@ namespace CONTEST.Model
             return result;
         }
 
-        protected override void OnRowChanging(System.Data.DataRowChangeEventArgs e)
+        protected override void OnRowChanging(DataRowChangeEventArgs e)
         {
             DataRow row = e.Row;
             var e1 = string.Empty;
@@ -139,7 +139,7 @@ namespace CONTEST.Model
                     this.OnExpressionChanged(row["Table"].ToString(), row["Column"].ToString(), row["Expression"].ToString());
                 }
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 row.SetColumnError("Expression", ex.Message);
                 ds.Tables[row["Table"].ToString()].Columns[row["Column"].ToString()].Expression = e1;
@@ -210,7 +210,7 @@ namespace CONTEST.Model
 
                     file = value;
                 }
-                catch (System.Exception)
+                catch (Exception)
                 {
                     Clear();
                 }

@@ -13,7 +13,7 @@ namespace CONTEST.Utilities
 
         public delegate void FileChangedDelegate(string name);
 
-        public event FolderWatcher.FileChangedDelegate OnFileChanged;
+        public event FileChangedDelegate OnFileChanged;
 
         private object Lock = new object();
 
@@ -40,7 +40,7 @@ namespace CONTEST.Utilities
                 {
                     ev.Set();
                     ev = new ManualResetEvent(false);
-                    ThreadPool.QueueUserWorkItem(new WaitCallback(this.Execute), ev);
+                    ThreadPool.QueueUserWorkItem(Execute, ev);
                 }
                 else
                 {
