@@ -16,11 +16,11 @@ namespace CONTEST.Forms
             // allow the use of rows 3 deep for current + saved operators. 
             logGrid.DisplayLayout.MaxBandDepth = 2;
             
-            Infragistics.Win.Appearance ax = logGrid.DisplayLayout.Appearances.Add("red");
-            ax.BackColor = System.Drawing.Color.Red;
+            Infragistics.Win.Appearance red = logGrid.DisplayLayout.Appearances.Add("red");
+            red.BackColor = Color.Red;
 
-            Infragistics.Win.Appearance ay = logGrid.DisplayLayout.Appearances.Add("yellow");
-            ay.BackColor = System.Drawing.Color.Violet;
+            Infragistics.Win.Appearance violet = logGrid.DisplayLayout.Appearances.Add("violet");
+            violet.BackColor = Color.Violet;
         }
 
         private void LogGridInitializeRow(object sender, InitializeRowEventArgs e)
@@ -29,7 +29,7 @@ namespace CONTEST.Forms
             {
                 if (e.Row.Cells["Status"].Text == "P")
                 {
-                    e.Row.Appearance = logGrid.DisplayLayout.Appearances["yellow"];
+                    e.Row.Appearance = logGrid.DisplayLayout.Appearances["violet"];
                 }
                 else
                 {
