@@ -90,13 +90,13 @@ namespace CONTEST.Model
         protected override void OnRowChanging(DataRowChangeEventArgs e)
         {
             DataRow row = e.Row;
-            var e1 = string.Empty;
+            var oldExpression = string.Empty;
 
             try
             {
                 DataColumn c = ds.Tables[row["Table"].ToString()].Columns[row["Column"].ToString()];
                 var p = new CalcProperty(c);
-                e1 = c.Expression;
+                oldExpression = c.Expression;
 
                 if ((int)row["Type"] != (int)p.Typ)
                 {
@@ -142,7 +142,7 @@ namespace CONTEST.Model
             catch (Exception ex)
             {
                 row.SetColumnError("Expression", ex.Message);
-                ds.Tables[row["Table"].ToString()].Columns[row["Column"].ToString()].Expression = e1;
+                ds.Tables[row["Table"].ToString()].Columns[row["Column"].ToString()].Expression = oldExpression;
             }
 
             base.OnRowChanging(e);

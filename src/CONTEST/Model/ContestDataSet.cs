@@ -20,7 +20,7 @@ public class ContestDataSet : DataSet
 
     private readonly Dictionary<int, int> NewDupeId = new Dictionary<int, int>();
 
-    private readonly Dictionary<int, int> TimeTChanges = new Dictionary<int, int>();
+    private readonly Dictionary<int, int> TimeMChanges = new Dictionary<int, int>();
 
     private readonly CultureInfo Ci = new CultureInfo("en-US");
 
@@ -71,7 +71,7 @@ public class ContestDataSet : DataSet
 
                 reports.Clear();
                 Total.Clear();
-                TimeTChanges.Clear();
+                TimeMChanges.Clear();
                 Indexes.Clear();
                 NewDupeId.Clear();
                 headers.Clear();
@@ -128,14 +128,14 @@ public class ContestDataSet : DataSet
 
         NewDupeId.Clear();
 
-        foreach (var i in TimeTChanges.Keys)
+        foreach (var i in TimeMChanges.Keys)
         {
-            var val = TimeTChanges[i];
-            var newTimeT = Total[i].Row;
-            newTimeT["TimeM"] = val;
+            var val = TimeMChanges[i];
+            var newTimeM = Total[i].Row;
+            newTimeM["TimeM"] = val;
         }
 
-        TimeTChanges.Clear();
+        TimeMChanges.Clear();
 
         DisableHandlers = false;
     }
@@ -158,13 +158,13 @@ public class ContestDataSet : DataSet
             if (e.Row["Time", DataRowVersion.Proposed].ToString() != e.Row["Time", DataRowVersion.Current].ToString())
             {
                 var id = (int)e.Row["Id"];
-                if (TimeTChanges.ContainsKey(id))
+                if (TimeMChanges.ContainsKey(id))
                 {
-                    TimeTChanges[id] = (int)((DateTime)e.Row["Time", DataRowVersion.Proposed] - t0.Value).TotalMinutes;
+                    TimeMChanges[id] = (int)((DateTime)e.Row["Time", DataRowVersion.Proposed] - t0.Value).TotalMinutes;
                 }
                 else
                 {
-                    TimeTChanges.Add(id, (int)((DateTime)e.Row["Time", DataRowVersion.Proposed] - t0.Value).TotalMinutes);
+                    TimeMChanges.Add(id, (int)((DateTime)e.Row["Time", DataRowVersion.Proposed] - t0.Value).TotalMinutes);
                 }
             }
         }
@@ -184,9 +184,9 @@ public class ContestDataSet : DataSet
 
         var rowQso = this.Total[(int)row["Id"]];
 
-        var dupeAfterName = string.Format("{0}:Dupe", row["OwnCall"]);
+        var dupeIndexName = string.Format("{0}:Dupe", row["OwnCall"]);
 
-        foreach (var r in this.Indexes[dupeAfterName][rowQso])
+        foreach (var r in this.Indexes[dupeIndexName][rowQso])
         {
             if ((r.Row != null) && !r.Row["Id"].Equals(rowQso.Row["Id"]) && (DateTime)r.Row["Time"] <= (DateTime)rowQso.Row["Time"] && r.Row["Status"].ToString() == string.Empty)
             {
@@ -352,15 +352,15 @@ public class ContestDataSet : DataSet
     {
         for (var i = r.Count - 1; i >= 0; i--)
         {
-            var @unique = r[i];
-            var res = @unique.GetParentRows("CQ");
+            var row = r[i];
+            var res = row.GetParentRows("CQ");
 
             if (res.Length > 0 && res[0].RowState != DataRowState.Deleted && res[0].RowState != DataRowState.Detached)
             {
                 res[0]["CorrId"] = DBNull.Value;
             }
 
-            @unique.Delete();
+            row.Delete();
         }
 
         r.Clear();

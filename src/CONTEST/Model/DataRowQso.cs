@@ -20,24 +20,24 @@ namespace CONTEST.Model
         public override int GetHashCode()
         {
             var result = 2;
-            foreach (var n0 in Config.Included.Keys)
+            foreach (var key in Config.Included.Keys)
             {
-                var n = n0;
+                var column = key;
 
-                if (SwitchCall && n == "Call")
+                if (SwitchCall && column == "Call")
                 {
-                    n = "OwnCall";
+                    column = "OwnCall";
                 }
 
-                if (Row.Table.Columns.Contains(n))
+                if (Row.Table.Columns.Contains(column))
                 {
-                    switch (Row.Table.Columns[n].DataType.ToString())
+                    switch (Row.Table.Columns[column].DataType.ToString())
                     {
                         case "System.Int32":
-                            result *= (int)Row[n];
+                            result *= (int)Row[column];
                             break;
                         case "System.String":
-                            result *= Row[n].ToString().GetHashCode();
+                            result *= Row[column].ToString().GetHashCode();
                             break;
                     }
                 }
@@ -48,28 +48,28 @@ namespace CONTEST.Model
 
         public override bool Equals(object obj)
         {
-            var r = (DataRowQso)obj;
-            DataRow @row = r.Row;
+            var other = (DataRowQso)obj;
+            DataRow otherRow = other.Row;
 
-            foreach (var n0 in Config.Included.Keys)
+            foreach (var key in Config.Included.Keys)
             {
-                var n = n0;
-                if (r.SwitchCall && n == "Call")
+                var column = key;
+                if (other.SwitchCall && column == "Call")
                 {
-                    n = "OwnCall";
+                    column = "OwnCall";
                 }
 
-                if (!Row.Table.Columns.Contains(n))
-                {
-                    continue;
-                }
-
-                if (@row.Table.Columns[n].DataType == typeof(DateTime))
+                if (!Row.Table.Columns.Contains(column))
                 {
                     continue;
                 }
 
-                if (!@row[n0].Equals(Row[n]))
+                if (otherRow.Table.Columns[column].DataType == typeof(DateTime))
+                {
+                    continue;
+                }
+
+                if (!otherRow[key].Equals(Row[column]))
                 {
                     return false;
                 }

@@ -9,26 +9,26 @@ namespace CONTEST.Utilities
     {
         private static PropertyDescriptor _propertyDescriptor
             = TypeDescriptor.GetProperties(typeof(SimplePropertyDescriptor))[0];
-        private DataColumn _c;
+        private DataColumn _column;
 
         public DTProxyPropertyDescriptor(DataColumn col)
             : base(_propertyDescriptor)
         {
-            _c = col;
+            _column = col;
         }
              
         public override object GetValue(object component)
         {
             if (component != null)
             {
-                return ((object[])component)[_c.Ordinal];
+                return ((object[])component)[_column.Ordinal];
             }
 
             return null;
         }
         public override void SetValue(object component, object value)
         {
-            ((object[])component)[_c.Ordinal] = value;
+            ((object[])component)[_column.Ordinal] = value;
         }
 
         public override bool CanResetValue(object component) { return false; }
@@ -40,14 +40,14 @@ namespace CONTEST.Utilities
 
         public override string Name
         {
-            get { return _c.ColumnName; }
+            get { return _column.ColumnName; }
         }
 
         public override string DisplayName
         {
             get
             {
-                return _c.Caption;
+                return _column.Caption;
             }
         }
 
@@ -63,7 +63,7 @@ namespace CONTEST.Utilities
 
         public override Type PropertyType
         {
-            get { return _c.DataType; }
+            get { return _column.DataType; }
         }
 
         public override void ResetValue(object component) {}
