@@ -64,24 +64,24 @@ namespace CONTEST.Utilities
 
         private void Execute(object state)
         {
-            var ev = (ManualResetEvent)state;
+            var stop = (ManualResetEvent)state;
             lock (Lock)
             {
                 FileDates.Clear();
             }
 
-            while (!ev.WaitOne(1, false))
+            while (!stop.WaitOne(1, false))
             {
                 lock (Lock)
                 {
-                    CheckOnce(ev);
+                    CheckOnce(stop);
                 }
 
-                ev.WaitOne(30000, false);
+                stop.WaitOne(30000, false);
             }
         }
 
-        private void CheckOnce(ManualResetEvent ev)
+        private void CheckOnce(ManualResetEvent stop)
         {
             if (this.OnFileChanged == null)
             {
@@ -94,7 +94,7 @@ namespace CONTEST.Utilities
 
                 foreach (var file in files)
                 {
-                    if (ev.WaitOne(1, false))
+                    if (stop.WaitOne(1, false))
                     {
                         return;
                     }
